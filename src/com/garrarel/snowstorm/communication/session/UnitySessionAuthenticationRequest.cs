@@ -1,0 +1,43 @@
+using System;
+using com.garrarel.snowstorm.communication.application;
+using com.garrarel.snowstorm.communication.session;
+using UnityEngine;
+
+namespace com.garrarel.snowstorm.communication.session
+{
+	public class UnitySessionAuthenticationRequest : SessionAuthenticationRequest
+	{
+
+		#region Public methods
+
+		public UnitySessionAuthenticationRequest()
+		{
+
+		}
+
+		/// <summary>
+		/// Builds the handshake POST form. Application must be set first; the token field is sent
+		/// only when an existing session is attached.
+		/// </summary>
+		public WWWForm Build()
+		{
+			if (Application == null)
+			{
+				throw new InvalidOperationException("'Application' needs to be set before building the post form.");
+			}
+
+			WWWForm form = new WWWForm();
+			if (ExistingSession != null)
+			{
+				form.AddField("token", Uri.EscapeDataString(ExistingSession.AccessToken));
+			}
+			form.AddField("application", Uri.EscapeDataString(Application.Name));
+			form.AddField("version", Uri.EscapeDataString(Application.Version));
+			return form;
+
+		}
+
+		#endregion
+
+	}
+}
