@@ -101,16 +101,19 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 		/// </summary>
 		public override void Poll()
 		{
-			Socket socket = this.socket;
-			if (socket == null || this.connecting || DateTime.UtcNow < this.nextPollUtc)
+			if (!this.Connected || DateTime.UtcNow < this.nextPollUtc)
 			{
 				return;
 			}
 			this.nextPollUtc = DateTime.UtcNow.AddMilliseconds(this.configuration.ConnectionPollRate);
-			if (socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
+			lock (this.stateLock)
 			{
-				Log.Debug("Connection closed by the server.");
-				this.Close(socket);
+				Socket socket = this.socket;
+				if (socket != null && socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0)
+				{
+					Log.Debug("Connection closed by the server.");
+					this.Close(socket);
+				}
 			}
 		}
 
@@ -123,8 +126,8 @@ namespace com.garrarel.snowstorm.communication.channel.tcp
 					this.socket = null;
 					this.connecting = false;
 				}
+				socket.Close();
 			}
-			socket.Close();
 		}
 
 		#endregion
