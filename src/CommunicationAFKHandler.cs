@@ -37,6 +37,8 @@ public class CommunicationAFKHandler : MonoBehaviour
 
 	private Timer timer = new Timer(TIMER_DELAY);
 
+	private volatile ElapsedEventArgs elapsed;
+
 	#endregion
 
 	#region Properties
@@ -71,7 +73,7 @@ public class CommunicationAFKHandler : MonoBehaviour
 		// on its first tick.
 		if (maximumAFKTimeSeconds == 0) throw new InvalidOperationException("Script is useless without any AFK value. Please set 'maximumAFKTimeSeconds' to a value > 0.");
 
-		timer.Elapsed += timer_Elapsed;
+		timer.Elapsed += (sender, e) => this.elapsed = e;
 		timer.Start();
 		// Sets the idle baseline to now so the first timer tick does not measure from
 		// DateTime.MinValue.
@@ -86,9 +88,13 @@ public class CommunicationAFKHandler : MonoBehaviour
 		}
 	}
 
+	private void OnDestroy()
+	{
+		timer.Dispose();
+	}
+
 	/// <summary>
-	/// Runs on a System.Timers thread, not Unity's main thread, so it reads LastInputUTC and the
-	/// channel set concurrently with Update.
+	/// Runs from Update on Unity's main thread, once the timer has ticked.
 	/// </summary>
 	private void timer_Elapsed(object sender, ElapsedEventArgs e)
 	{
@@ -117,6 +123,12 @@ public class CommunicationAFKHandler : MonoBehaviour
 			if (Input.anyKeyDown || Input.touchCount > 0)
 			{
 				OnInput();
+			}
+			ElapsedEventArgs e = this.elapsed;
+			if (e != null)
+			{
+				this.elapsed = null;
+				timer_Elapsed(this.timer, e);
 			}
 		}
 	}

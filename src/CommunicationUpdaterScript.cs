@@ -15,18 +15,20 @@ public class CommunicationUpdaterScript : MonoBehaviour
 
 	private HashSet<CommunicationDriverBase> toUpdate = new HashSet<CommunicationDriverBase>();
 
+	private bool mainDriverAdded;
+
 	#endregion
 
 	#region Methods
 
 	private void Start()
 	{
-		// Picks up the main driver only if it is already set when this Start runs, which depends
-		// on script start order.
+		// Picks up the main driver if it is already set; else Update picks it up once it is.
 		CommunicationDriverBase mainDriver = Communication.MainDriver;
 		if (mainDriver != null)
 		{
 			AddDriver(mainDriver);
+			this.mainDriverAdded = true;
 		}
 	}
 
@@ -45,6 +47,11 @@ public class CommunicationUpdaterScript : MonoBehaviour
 
 	private void Update()
 	{
+		if (!this.mainDriverAdded && Communication.MainDriver != null)
+		{
+			AddDriver(Communication.MainDriver);
+			this.mainDriverAdded = true;
+		}
 		foreach (CommunicationDriverBase driver in this.toUpdate)
 		{
 			driver.Update();

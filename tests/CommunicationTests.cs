@@ -24,8 +24,11 @@ public class CommunicationTests : IDisposable
 	[Fact]
 	public void UpdaterRunsTheMainDriverEachFrameUntilRemoved()
 	{
-		Communication.MainDriver = NewDriver(10);
+		Communication.MainDriver = null;
 		CommunicationUpdaterScript updater = new GameObject().AddComponent<CommunicationUpdaterScript>();
+		PlayerLoop.Frame();
+		Communication.MainDriver = NewDriver(10);
+		PlayerLoop.Frame();
 		int runs = 0;
 		Communication.MainDriver.QueueToUpdateLoop(() => runs++);
 		PlayerLoop.Frame();
@@ -56,11 +59,11 @@ public class CommunicationTests : IDisposable
 		UnitySessionAuthenticationRequest request = new UnitySessionAuthenticationRequest();
 		Assert.Throws<InvalidOperationException>(() => request.Build());
 
-		request.Application = new Application("snowstorm", "0.0.1");
-		Assert.Equal("application=snowstorm&version=0.0.1", Encoding.UTF8.GetString(request.Build().data));
+		request.Application = new Application("snow storm", "0.0.1");
+		Assert.Equal("application=snow%20storm&version=0.0.1", Encoding.UTF8.GetString(request.Build().data));
 
-		request.ExistingSession = new SessionAuthenticationResponse.Builder().Build("token=abc&host=127.0.0.1&port=9340");
-		Assert.Equal("token=abc&application=snowstorm&version=0.0.1", Encoding.UTF8.GetString(request.Build().data));
+		request.ExistingSession = new SessionAuthenticationResponse.Builder().Build("token=a%2Bb&host=127.0.0.1&port=9340");
+		Assert.Equal("token=a%2Bb&application=snow%20storm&version=0.0.1", Encoding.UTF8.GetString(request.Build().data));
 	}
 
 	public void Dispose()

@@ -133,12 +133,13 @@ public class ConnectionScriptTests : IDisposable
 		CommunicationAFKHandler afkHandler = this.host.AddComponent<CommunicationAFKHandler>();
 		afkHandler.maximumAFKTimeSeconds = 1;
 		afkHandler.RegisterChannel(Communication.MainChannel);
-		int afkEvents = 0;
-		afkHandler.OnUserAFK += () => afkEvents++;
+		int afkEvents = 0, afkThread = 0;
+		afkHandler.OnUserAFK += () => { afkEvents++; afkThread = Environment.CurrentManagedThreadId; };
 		RunFramesUntil(() => afkEvents > 0);
 		Thread.Sleep(1500);
 
 		Assert.Equal(1, afkEvents);
+		Assert.Equal(Environment.CurrentManagedThreadId, afkThread);
 		Assert.False(this.connection.IsConnected);
 
 		this.host.AddComponent<CommunicationAFKHandler>();

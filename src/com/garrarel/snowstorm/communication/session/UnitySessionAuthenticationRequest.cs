@@ -29,10 +29,10 @@ namespace com.garrarel.snowstorm.communication.session
 			WWWForm form = new WWWForm();
 			if (ExistingSession != null)
 			{
-				form.AddField("token", Uri.EscapeDataString(ExistingSession.AccessToken));
+				form.AddField("token", ExistingSession.AccessToken);
 			}
-			form.AddField("application", Uri.EscapeDataString(Application.Name));
-			form.AddField("version", Uri.EscapeDataString(Application.Version));
+			form.AddField("application", Application.Name);
+			form.AddField("version", Application.Version);
 			return form;
 
 		}
