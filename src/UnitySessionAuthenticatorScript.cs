@@ -34,7 +34,7 @@ public class UnitySessionAuthenticatorScript : MonoBehaviour
 
 	#region Methods
 
-	public void Authenticate(string url, WWWForm postForm, com.garrarel.snowstorm.communication.protocol.Protocol communicationProtocol, Action<HttpStatusCode, Exception, SessionAuthenticationResponse> completionCallback)
+	public void Authenticate(string url, WWWForm postForm, Protocol communicationProtocol, Action<HttpStatusCode, Exception, SessionAuthenticationResponse> completionCallback)
 	{
 		this.url = url;
 		this.postForm = postForm;
