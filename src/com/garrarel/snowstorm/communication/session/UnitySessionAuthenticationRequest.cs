@@ -1,6 +1,5 @@
 using System;
 using com.garrarel.snowstorm.communication.application;
-using com.garrarel.snowstorm.communication.session;
 using UnityEngine;
 
 namespace com.garrarel.snowstorm.communication.session
@@ -9,11 +8,6 @@ namespace com.garrarel.snowstorm.communication.session
 	{
 
 		#region Public methods
-
-		public UnitySessionAuthenticationRequest()
-		{
-
-		}
 
 		/// <summary>
 		/// Builds the handshake POST form. Application must be set first; the token field is sent

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using com.garrarel.snowstorm.communication.channel;
-using com.garrarel.snowstorm.communication.session;
 using UnityEngine;
 using allalor.common.log;
 
