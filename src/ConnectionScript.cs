@@ -92,12 +92,12 @@ public class ConnectionScript : MonoBehaviour
 		UpdateLoopDriverConfiguration driverConfiguration = this.GetDriverConfiguration();
 		this.communicationsDriver = new UpdateLoopCommunicationDriver(driverConfiguration);
 
-		TcpChannelConfiguration communicationsConfiguration = this.GetChannelConfiguration();
+		TcpChannelConfiguration channelConfiguration = this.GetChannelConfiguration();
 
 		Application application = new Application(this.applicationName, this.applicationVersion);
 
 		AMFCodec codec = new AMFCodec();
-		this.gameCommunicationsChannel = new TcpChannel(communicationsDriver, application, codec, communicationsConfiguration, this.enableMessageLogging);
+		this.gameCommunicationsChannel = new TcpChannel(communicationsDriver, application, codec, channelConfiguration, this.enableMessageLogging);
 
 		// Published last, after the channel is fully built, so readers of these statics never see
 		// a driver without its channel.
